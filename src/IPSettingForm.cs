@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Net;
 using System.Windows.Forms;
 
 namespace TortaVan
@@ -274,6 +275,73 @@ namespace TortaVan
         private void DhcpCheckBox_CheckedChanged(object sender, EventArgs e)
         {
             UpdateEditableFields();
+        }
+
+        /// <summary>
+        /// Reads the address, mask and gateway in use and the MAC address from the instrument.
+        /// </summary>
+        private void Refresh_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                using (InstrumentLink link = new InstrumentLink(targetPortName, isTcpTarget))
+                {
+                    ipTextBox.Text = link.Query("LAN:IP?");
+                    maskTextBox.Text = link.Query("LAN:MASK?");
+                    gatewayTextBox.Text = link.Query("LAN:GATE?");
+                    macTextBox.Text = link.Query("LAN:MAC?");
+                }
+                statusLabel.Text = "Network settings read.";
+            }
+            catch (Exception ex)
+            {
+                statusLabel.Text = "Cannot reach the instrument: " + ex.Message;
+            }
+        }
+
+        /// <summary>
+        /// Stores DHCP, or the fixed address, mask and gateway, then reads the settings back.
+        /// </summary>
+        private void Store_Click(object sender, EventArgs e)
+        {
+            TextBox[] fields = { ipTextBox, maskTextBox, gatewayTextBox };
+            Label[] labels = { ipLabel, maskLabel, gatewayLabel };
+            string[] commands = { "LAN:IP ", "LAN:MASK ", "LAN:GATE " };
+            IPAddress address;
+            for (int i = 0; i < fields.Length && !dhcpCheckBox.Checked; i++)
+            {
+                if (!IPAddress.TryParse(fields[i].Text, out address))
+                {
+                    statusLabel.Text = "Not a valid " + labels[i].Text + " \"" + fields[i].Text + "\"";
+                    return;
+                }
+            }
+
+            try
+            {
+                using (InstrumentLink link = new InstrumentLink(targetPortName, isTcpTarget))
+                {
+                    if (dhcpCheckBox.Checked)
+                    {
+                        link.Send("LAN:DHCP ON");
+                    }
+                    else
+                    {
+                        for (int i = 0; i < fields.Length; i++)
+                            link.Send(commands[i] + fields[i].Text);
+                        link.Send("LAN:DHCP OFF");
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                statusLabel.Text = "Cannot reach the instrument: " + ex.Message;
+                return;
+            }
+
+            // Read back what the instrument now uses; a failed read-back stays in the status.
+            Refresh_Click(sender, e);
+            statusLabel.Text = "Network settings stored. " + statusLabel.Text;
         }
     }
 }
