@@ -76,12 +76,13 @@ namespace TortaVan.Tests
                 .Select(name => Find<TextBox>(form, name).ReadOnly).ToArray();
         }
 
-        private static void Type(Form form, string ip, string mask, string gateway)
+        private static void StoreStatic(Form form, string ip, string mask, string gateway)
         {
             Find<CheckBox>(form, "dhcpCheckBox").Checked = false;
             Find<TextBox>(form, "ipTextBox").Text = ip;
             Find<TextBox>(form, "maskTextBox").Text = mask;
             Find<TextBox>(form, "gatewayTextBox").Text = gateway;
+            Find<Button>(form, "storeButton").PerformClick();
         }
 
         [Fact]
@@ -132,8 +133,7 @@ namespace TortaVan.Tests
             {
                 using (IPSettingForm form = Open(device.PtyName))
                 {
-                    Type(form, "192.0.2.50", "255.255.255.0", "192.0.2.1");
-                    Find<Button>(form, "storeButton").PerformClick();
+                    StoreStatic(form, "192.0.2.50", "255.255.255.0", "192.0.2.1");
                     Assert.Equal("Network settings stored. Network settings read.", Status(form));
                 }
                 using (IPSettingForm form = Open(device.TcpName))
@@ -153,8 +153,7 @@ namespace TortaVan.Tests
             {
                 using (IPSettingForm form = Open(device.PtyName))
                 {
-                    Type(form, "192.0.2.50", "255.255.255.0", "192.0.2.300");
-                    Find<Button>(form, "storeButton").PerformClick();
+                    StoreStatic(form, "192.0.2.50", "255.255.255.0", "192.0.2.300");
                     Assert.Equal("Not a valid Network Gateway: \"192.0.2.300\"", Status(form));
                 }
                 using (IPSettingForm form = Open(device.TcpName))
