@@ -45,6 +45,7 @@ namespace TortaVan.Tests
 
     public class IPSettingFormTests
     {
+        private const string StaticValues = "192.0.2.10 255.255.255.0 192.0.2.1 00:00:5E:00:53:01";
         private const string LeasedValues = "198.51.100.20 255.255.255.0 198.51.100.1 00:00:5E:00:53:01";
 
         private static IPSettingForm Open(string portName)
@@ -107,7 +108,7 @@ namespace TortaVan.Tests
             using (Device device = new Device("--dhcp OFF"))
             using (IPSettingForm form = Open(device.TcpName))
             {
-                Assert.Equal("192.0.2.10 255.255.255.0 192.0.2.1 00:00:5E:00:53:01", Fields(form));
+                Assert.Equal(StaticValues, Fields(form));
                 Find<CheckBox>(form, "dhcpCheckBox").Checked = false;
                 Assert.All(Locked(form), Assert.True);
                 Assert.False(Find<CheckBox>(form, "dhcpCheckBox").Enabled);
@@ -157,7 +158,7 @@ namespace TortaVan.Tests
                     Assert.Equal("Not a valid Network Gateway: \"192.0.2.300\"", Status(form));
                 }
                 using (IPSettingForm form = Open(device.TcpName))
-                    Assert.Equal("192.0.2.10 255.255.255.0 192.0.2.1 00:00:5E:00:53:01", Fields(form));
+                    Assert.Equal(StaticValues, Fields(form));
             }
         }
     }
